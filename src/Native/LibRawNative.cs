@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
+using GalsaFen.LibRawWrapper.Native.Interop;
 using Windows = System.Windows;
 
 namespace GalsaFen.LibRawWrapper.Native
@@ -173,7 +174,7 @@ namespace GalsaFen.LibRawWrapper.Native
             get
             {
                 var p = m_params;
-                var res = NativeMethods.ToArray(p->gamm, 48, false);
+                var res = Module1.CopyToArray(p->gamm, 48, false);
                 GC.KeepAlive(this);
                 return res;
             }
@@ -1010,7 +1011,7 @@ namespace GalsaFen.LibRawWrapper.Native
             // Read-only here, with no setter exposed for the composition order.
             get
             {
-                var res = NativeMethods.CharToString(m_params->p4shot_order, 5);
+                var res = Module1.CharToString(m_params->p4shot_order, 5);
                 GC.KeepAlive(this);
                 return res;
             }
@@ -1118,7 +1119,7 @@ namespace GalsaFen.LibRawWrapper.Native
             get
             {
                 // 64 is the length passed for the fixed-size native serial buffers.
-                var res = NativeMethods.CharToString(m_info->BodySerial, 64);
+                var res = Module1.CharToString(m_info->BodySerial, 64);
                 GC.KeepAlive(this);
                 return res;
             }
@@ -1131,7 +1132,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var res = NativeMethods.CharToString(m_info->InternalBodySerial, 64);
+                var res = Module1.CharToString(m_info->InternalBodySerial, 64);
                 GC.KeepAlive(this);
                 return res;
             }

@@ -7,6 +7,7 @@ namespace GalsaFen.LibRawWrapper.Native
     using System.Runtime.InteropServices;
     using System.Windows.Media;
     using System.Windows.Media.Imaging;
+    using GalsaFen.LibRawWrapper.Native.Interop;
 
     public partial class LibRawProcessor : IDisposable
     {
@@ -205,7 +206,7 @@ namespace GalsaFen.LibRawWrapper.Native
         }
         public unsafe void SetRawSpeedCameraFile(string pathToCamerasXml)
         {
-            sbyte* path = LibRawNative.StringToChar(pathToCamerasXml);
+            sbyte* path = NativeMethods.StringToChar(pathToCamerasXml);
             // Any nonzero result throws, without an engine message.
             if (LibRawNative.SetRawSpeedCameraFile(this.m_libraw, path) != 0)
             {
