@@ -21,7 +21,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var result = Module1.CharToString(this.m_iparams->make, 4);
+                var result = Module1.CharToString(this.m_iparams->make, 64);
                 // Keeps this instance reachable until the native read has finished. The other
                 // getters do the same.
                 GC.KeepAlive(this);
@@ -33,7 +33,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var result = Module1.CharToString(this.m_iparams->model, 4);
+                var result = Module1.CharToString(this.m_iparams->model, 64);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -43,7 +43,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var result = Module1.CharToString(this.m_iparams->normalized_make, 4);
+                var result = Module1.CharToString(this.m_iparams->normalized_make, 64);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -53,7 +53,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var result = Module1.CharToString(this.m_iparams->normalized_model, 4);
+                var result = Module1.CharToString(this.m_iparams->normalized_model, 64);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -72,7 +72,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var result = Module1.CharToString(this.m_iparams->software, 4);
+                var result = Module1.CharToString(this.m_iparams->software, 64);
                 GC.KeepAlive(this);
                 return result;
             }

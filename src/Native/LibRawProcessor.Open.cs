@@ -69,12 +69,15 @@ namespace GalsaFen.LibRawWrapper.Native
         }
 
         /// <summary>
-        /// Unpacks the shot that RawParameters.ShotSelect names and processes it. The engine's
-        /// image is freed once it is copied into the bitmap.
+        /// Unpacks the shot that RawParameters.ShotSelect names, unless the raw data is already
+        /// loaded, and processes it. The engine's image is freed once it is copied into the bitmap.
         /// </summary>
         public unsafe BitmapSource GetProcessedBitmap()
         {
-            this.Unpack();
+            if ((this.Progress & Progress.LoadRaw) == 0)
+            {
+                this.Unpack();
+            }
             ThrowOnError(LibRawNative.DcrawProcess(this.m_libraw));
             int error;
             libraw_processed_image_t* image = LibRawNative.DcrawMakeMemImage(this.m_libraw, &error);

@@ -221,7 +221,7 @@ namespace GalsaFen.LibRawWrapper.Native
             {
                 // This is the same int that GetThumbnailBitmap and EnsureAtLeast test with bit
                 // masks.
-                return (Progress)(*(int*)((nint)this.m_libraw + 5340));
+                return (Progress)(*(int*)((nint)this.m_libraw + 5376));
             }
         }
         public unsafe Warnings Warnings 
@@ -229,7 +229,7 @@ namespace GalsaFen.LibRawWrapper.Native
 
             get
             {
-                return (Warnings)(*(int*)((nint)this.m_libraw + 5344));
+                return (Warnings)(*(int*)((nint)this.m_libraw + 5380));
             }
         }
         public ImageParameters ImageParameters 
@@ -285,12 +285,12 @@ namespace GalsaFen.LibRawWrapper.Native
 
             get
             {
-                // Entries are 32 bytes apart starting at offset 193208, so item 2 sits at 193272.
-                int count = *(int*)((nint)this.m_libraw + 193200);
+                // Entries are 32 bytes apart starting at offset 193248, so item 2 sits at 193312.
+                int count = *(int*)((nint)this.m_libraw + 193240);
                 ThumbnailItem[] items = new ThumbnailItem[count];
                 for (int i = 0; i < count; i++)
                 {
-                    items[i] = new ThumbnailItem((libraw_thumbnail_item_t*)((nint)this.m_libraw + 193208 + i * 32));
+                    items[i] = new ThumbnailItem((libraw_thumbnail_item_t*)((nint)this.m_libraw + 193248 + i * 32));
                 }
                 return items;
             }
@@ -331,7 +331,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             // The low 28 bits (mask 0x0FFFFFFF) must be at least 1, or this throws. If bit 28 is
             // clear, UnpackThumbnail runs first.
-            uint progress = (uint)*(int*)((nint)this.m_libraw + 5340);
+            uint progress = (uint)*(int*)((nint)this.m_libraw + 5376);
             if ((progress & 268435455u) < 1u)
             {
                 throw new InvalidOperationException();
@@ -345,13 +345,13 @@ namespace GalsaFen.LibRawWrapper.Native
             int bytesPerPixel;
             // 0 returns null and 1 decodes the buffer as JPEG. 2 and 3 are raw RGB pixels with 8
             // or 16 bits per channel. Anything else throws.
-            switch (*(int*)((nint)libraw + 193176))
+            switch (*(int*)((nint)libraw + 193216))
             {
                 case 0:
                     return null;
                 case 1:
                 {
-                    BitmapFrame frame = new JpegBitmapDecoder(new UnmanagedMemoryStream(*(byte**)((nint)libraw + 193192), *(int*)((nint)libraw + 193184)), BitmapCreateOptions.None, BitmapCacheOption.None).Frames[0];
+                    BitmapFrame frame = new JpegBitmapDecoder(new UnmanagedMemoryStream(*(byte**)((nint)libraw + 193232), *(int*)((nint)libraw + 193224)), BitmapCreateOptions.None, BitmapCacheOption.None).Frames[0];
                     GC.KeepAlive(this);
                     return frame;
                 }
@@ -372,10 +372,10 @@ namespace GalsaFen.LibRawWrapper.Native
                     throw new NotSupportedException();
                 }
             }
-            ushort width = *(ushort*)((nint)libraw + 193180);
+            ushort width = *(ushort*)((nint)libraw + 193220);
             // Stride is width times bytes per pixel, with no row padding. A 160-pixel Rgb48 row
             // takes 960 bytes.
-            BitmapSource bitmap = BitmapSource.Create(width, *(ushort*)((nint)libraw + 193182), 96, 96, format, null, *(IntPtr*)((nint)libraw + 193192), *(int*)((nint)libraw + 193184), width * bytesPerPixel);
+            BitmapSource bitmap = BitmapSource.Create(width, *(ushort*)((nint)libraw + 193222), 96, 96, format, null, *(IntPtr*)((nint)libraw + 193232), *(int*)((nint)libraw + 193224), width * bytesPerPixel);
             GC.KeepAlive(this);
             return bitmap;
         }
@@ -418,7 +418,7 @@ namespace GalsaFen.LibRawWrapper.Native
         /// </summary>
         protected unsafe void EnsureAtLeast(uint progress)
         {
-            if ((uint)(*(int*)((nint)this.m_libraw + 5340) & 268435455) < progress)
+            if ((uint)(*(int*)((nint)this.m_libraw + 5376) & 268435455) < progress)
             {
                 throw new InvalidOperationException();
             }

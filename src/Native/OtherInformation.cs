@@ -25,9 +25,9 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                // On .NET Framework, FromSeconds rounds to the nearest millisecond, so a 1/8000 s
-                // shutter becomes zero.
-                var result = TimeSpan.FromSeconds(this.m_imgother->shutter);
+                // Counted in ticks, since FromSeconds rounds to whole milliseconds on .NET
+                // Framework and a 1/8000 s shutter would become zero.
+                var result = TimeSpan.FromTicks((Int64)Math.Round(this.m_imgother->shutter * (Double)TimeSpan.TicksPerSecond));
                 GC.KeepAlive(this);
                 return result;
             }
