@@ -52,11 +52,11 @@ namespace GalsaFen.LibRawWrapper
                 case BitmapCacheOption.Default:
                 case BitmapCacheOption.None:
                     this._codecInfo = new LibRawCodecInfo(this._libraw.ImageParameters.Make, this._libraw.ImageParameters.Model, LibRawProcessor.Version);
-                    // Default output is 32 bits per pixel. PreservePixelFormat lowers it to 16.
+                    // Default output is 8 bits a sample. PreservePixelFormat raises it to 16.
                     // IgnoreColorProfile replaces the gamma with 1,1 and turns off auto scaling,
                     // so these later settings override the earlier ones.
                     this._libraw.OutputParameters.NoAutoBrightness = true;
-                    this._libraw.OutputParameters.OutputBitsPerPixel = 32;
+                    this._libraw.OutputParameters.OutputBitsPerPixel = 8;
                     this._libraw.OutputParameters.SetGamma(2.4, 12.92);
                     if ((createOptions & BitmapCreateOptions.PreservePixelFormat) != 0)
                     {
