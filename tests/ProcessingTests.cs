@@ -61,7 +61,9 @@ namespace GalsaFen.LibRawWrapper.Tests
                 libraw.OutputParameters.HalfSize = true;
                 libraw.OutputParameters.UserFlip = Flip.Rotate90Clockwise;
                 libraw.OutputParameters.OutputBitsPerPixel = 16;
+                libraw.OutputParameters.BadPixelsFilename = "missing.txt";
                 libraw.DcrawProcess();
+                Assert.Equal(Warnings.NoBadPixelMap, libraw.Warnings);
                 int width = TestDng.Height / 2, height = TestDng.Width / 2;
                 Assert.Equal(height, libraw.Sizes.OutputWidth);
                 var rgb = CopyImage(libraw, width, height, 0);
@@ -84,16 +86,16 @@ namespace GalsaFen.LibRawWrapper.Tests
                 LibRawProgressEventHandler handler = (sender, e) =>
                 {
                     Assert.Same(libraw, sender);
-                    reports.Add(e.Stage + " " + e.Iteration + "/" + e.Expected);
+                    reports.Add(e.Stage + " " + e.Iteration + "/" + e.Expected + " " + e.Description);
                 };
                 libraw.ProgressChanged += handler;
                 libraw.Unpack();
                 libraw.DcrawProcess();
-                Assert.Contains("ScaleColors 0/2", reports);
-                Assert.Contains("ConvertRgb 1/2", reports);
+                Assert.Contains("ScaleColors 0/2 Scaling colors", reports);
+                Assert.Contains("ConvertRgb 1/2 Converting to RGB", reports);
                 Assert.True((libraw.Progress & (Progress.ScaleColors | Progress.ConvertRgb)) == (Progress.ScaleColors | Progress.ConvertRgb));
                 libraw.raise_ProgressChanged(null, new LibRawProgressEventArgs(Progress.Flip, 0, 1));
-                Assert.Equal("Flip 0/1", reports.Last());
+                Assert.StartsWith("Flip 0/1", reports.Last());
                 libraw.ProgressChanged -= handler;
                 reports.Clear();
                 libraw.DcrawProcess();

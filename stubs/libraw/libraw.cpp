@@ -6,7 +6,7 @@
 // after it the engine's state comes back into the block. What 0.20 lacks (rawparams, the
 // thumbnail list, unpack_thumb_ex, adjust_to_raw_inset_crop) is done here from what it has.
 //
-// Build: g++ -shared -fPIC -fvisibility=hidden -o libraw.so libraw.cpp -lraw
+// Build: g++ -shared -fPIC -fvisibility=hidden -o libraw.so libraw.cpp -lraw_r
 
 // The engine's header declares its C API under the names exported here, for its own handle.
 #define libraw_init engine_init
