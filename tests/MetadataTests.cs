@@ -26,6 +26,7 @@ namespace GalsaFen.LibRawWrapper.Tests
                 Assert.Equal(1, image.RawCount);
                 Assert.Equal(new Version(1, 4, 0, 0), image.DngVersion);
                 Assert.Equal(3, image.Colors);
+                Assert.Equal(0xB4B4B4B4u, image.Filters);
                 Assert.Equal(ColorDescription.RGBG, image.ColorDescription);
                 Assert.Equal(TestDng.Xmp, Encoding.ASCII.GetString(image.GetXmpData()).TrimEnd('\0'));
                 var sizes = libraw.Sizes;
@@ -82,6 +83,7 @@ namespace GalsaFen.LibRawWrapper.Tests
                 Assert.True(gps.IsBelowSeaLevel);
                 Assert.Equal(new TimeSpan(12, 34, 56), gps.Timestamp);
                 Assert.Equal("BODY123", libraw.ShootingInfo.BodySerial);
+                Assert.Equal(-1, libraw.ShootingInfo.ImageStabilization);
             }
         }
 
