@@ -10,7 +10,7 @@ namespace GalsaFen.LibRawWrapper.Native
     /// </summary>
     internal static unsafe class LibRawNative
     {
-        private const string Library = "libraw";
+        internal const string Library = "libraw";
 
         [DllImport(Library, EntryPoint = "libraw_init")]
         public static extern LibRaw* Init(uint flags);
@@ -117,7 +117,7 @@ namespace GalsaFen.LibRawWrapper.Native
 
     internal static unsafe class NativeMethods
     {
-        [DllImport("libraw", EntryPoint = "libraw_strprogress")]
+        [DllImport(LibRawNative.Library, EntryPoint = "libraw_strprogress")]
         public static extern sbyte* ProgressToString(LibRaw_progress progress);
 
         /// <summary>
