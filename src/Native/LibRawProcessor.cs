@@ -343,15 +343,16 @@ namespace GalsaFen.LibRawWrapper.Native
             LibRaw* libraw = this.m_libraw;
             PixelFormat format;
             int bytesPerPixel;
-            // 0 returns null and 1 decodes the buffer as JPEG. 2 and 3 are raw RGB pixels with 8
-            // or 16 bits per channel. Anything else throws.
+            // 0 returns null and 1 decodes the buffer as JPEG at once, so the frame keeps no hold on
+            // the engine's buffer. 2 and 3 are raw RGB pixels with 8 or 16 bits per channel.
+            // Anything else throws.
             switch (*(int*)((nint)libraw + 193216))
             {
                 case 0:
                     return null;
                 case 1:
                 {
-                    BitmapFrame frame = new JpegBitmapDecoder(new UnmanagedMemoryStream(*(byte**)((nint)libraw + 193232), *(int*)((nint)libraw + 193224)), BitmapCreateOptions.None, BitmapCacheOption.None).Frames[0];
+                    BitmapFrame frame = new JpegBitmapDecoder(new UnmanagedMemoryStream(*(byte**)((nint)libraw + 193232), *(int*)((nint)libraw + 193224)), BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames[0];
                     GC.KeepAlive(this);
                     return frame;
                 }
