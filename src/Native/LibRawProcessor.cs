@@ -343,8 +343,8 @@ namespace GalsaFen.LibRawWrapper.Native
             LibRaw* libraw = this.m_libraw;
             PixelFormat format;
             int bytesPerPixel;
-            // 0 returns null and 1 decodes the buffer as JPEG at once, so the frame keeps no hold on
-            // the engine's buffer. 2 and 3 are raw RGB pixels with 8 or 16 bits per channel.
+            // 0 returns null and 1 decodes the buffer as JPEG at once, so the frame keeps no hold
+            // on the engine's buffer. 2 and 3 are raw RGB pixels with 8 or 16 bits per channel.
             // Anything else throws.
             switch (*(int*)((nint)libraw + 193216))
             {
