@@ -19,7 +19,7 @@ namespace GalsaFen.LibRawWrapper.Native
         public UInt16[] GetCurve()
         {
             // Copies from the very start of the struct. CurveBuffer points to the same address.
-            var result = Module1.CopyToArray((UInt16*)this.m_colordata, 131072, false);
+            var result = NativeMethods.CopyToArray((UInt16*)this.m_colordata, 131072, false);
             GC.KeepAlive(this);
             return result;
         }
@@ -82,7 +82,7 @@ namespace GalsaFen.LibRawWrapper.Native
             {
                 // PerChannelLinearMaximum is the only copy in this class that passes true as the
                 // last argument.
-                var result = Module1.CopyToArray((Int32*)this.m_colordata->linear_max, 16, true);
+                var result = NativeMethods.CopyToArray((Int32*)this.m_colordata->linear_max, 16, true);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -102,7 +102,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var result = Module1.CopyToTwoDimensionalArray(this.m_colordata->white, 8, 8, false);
+                var result = NativeMethods.CopyToTwoDimensionalArray(this.m_colordata->white, 8, 8, false);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -112,7 +112,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var result = Module1.CopyToTwoDimensionalArray(this.m_colordata->cam_xyz, 4, 3, false);
+                var result = NativeMethods.CopyToTwoDimensionalArray(this.m_colordata->cam_xyz, 4, 3, false);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -123,7 +123,7 @@ namespace GalsaFen.LibRawWrapper.Native
             get
             {
                 // White balance tables sit at word offsets 0x9031 and 0x9035, four words apart.
-                var result = Module1.CopyToArray((Single*)&((UInt32*)this.m_colordata)[0x9031], 16, false);
+                var result = NativeMethods.CopyToArray((Single*)&((UInt32*)this.m_colordata)[0x9031], 16, false);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -133,7 +133,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var result = Module1.CopyToArray((Single*)&((UInt32*)this.m_colordata)[0x9035], 16, false);
+                var result = NativeMethods.CopyToArray((Single*)&((UInt32*)this.m_colordata)[0x9035], 16, false);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -145,7 +145,7 @@ namespace GalsaFen.LibRawWrapper.Native
             {
                 // Offsets 0x9039, 0x9045 and 0x9051 are each 12 words apart, so the three 3x4
                 // Single tables lie back to back.
-                var result = Module1.CopyToTwoDimensionalArray((Single*)&((UInt32*)this.m_colordata)[0x9039], 3, 4, false);
+                var result = NativeMethods.CopyToTwoDimensionalArray((Single*)&((UInt32*)this.m_colordata)[0x9039], 3, 4, false);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -155,7 +155,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var result = Module1.CopyToTwoDimensionalArray((Single*)&((UInt32*)this.m_colordata)[0x9051], 3, 4, false);
+                var result = NativeMethods.CopyToTwoDimensionalArray((Single*)&((UInt32*)this.m_colordata)[0x9051], 3, 4, false);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -165,7 +165,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var result = Module1.CopyToTwoDimensionalArray((Single*)&((UInt32*)this.m_colordata)[0x9045], 3, 4, false);
+                var result = NativeMethods.CopyToTwoDimensionalArray((Single*)&((UInt32*)this.m_colordata)[0x9045], 3, 4, false);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -185,7 +185,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var result = Module1.CharToString(this.m_colordata->model2, 64);
+                var result = NativeMethods.CharToString(this.m_colordata->model2, 64);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -195,7 +195,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var result = Module1.CharToString(this.m_colordata->UniqueCameraModel, 64);
+                var result = NativeMethods.CharToString(this.m_colordata->UniqueCameraModel, 64);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -205,7 +205,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var result = Module1.CharToString(this.m_colordata->LocalizedCameraModel, 64);
+                var result = NativeMethods.CharToString(this.m_colordata->LocalizedCameraModel, 64);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -235,7 +235,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             if (this.HasProfile == false) { return null; }
             var colordata = this.m_colordata;
-            var result = Module1.CopyToArray((Byte*)colordata->profile, colordata->profile_length, false);
+            var result = NativeMethods.CopyToArray((Byte*)colordata->profile, colordata->profile_length, false);
             GC.KeepAlive(this);
             return result;
         }

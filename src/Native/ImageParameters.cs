@@ -21,7 +21,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var result = Module1.CharToString(this.m_iparams->make, 64);
+                var result = NativeMethods.CharToString(this.m_iparams->make, 64);
                 // Keeps this instance reachable until the native read has finished. The other
                 // getters do the same.
                 GC.KeepAlive(this);
@@ -33,7 +33,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var result = Module1.CharToString(this.m_iparams->model, 64);
+                var result = NativeMethods.CharToString(this.m_iparams->model, 64);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -43,7 +43,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var result = Module1.CharToString(this.m_iparams->normalized_make, 64);
+                var result = NativeMethods.CharToString(this.m_iparams->normalized_make, 64);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -53,7 +53,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var result = Module1.CharToString(this.m_iparams->normalized_model, 64);
+                var result = NativeMethods.CharToString(this.m_iparams->normalized_model, 64);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -72,7 +72,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var result = Module1.CharToString(this.m_iparams->software, 64);
+                var result = NativeMethods.CharToString(this.m_iparams->software, 64);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -117,7 +117,7 @@ namespace GalsaFen.LibRawWrapper.Native
             get
             {
                 // Copies a 6x6 byte grid, so the result does not alias native memory.
-                var result = Module1.CopyToTwoDimensionalArray((Byte*)this.m_iparams->xtrans, 6, 6, false);
+                var result = NativeMethods.CopyToTwoDimensionalArray((Byte*)this.m_iparams->xtrans, 6, 6, false);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -127,7 +127,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var result = Module1.CopyToTwoDimensionalArray((Byte*)this.m_iparams->xtrans_abs, 6, 6, false);
+                var result = NativeMethods.CopyToTwoDimensionalArray((Byte*)this.m_iparams->xtrans_abs, 6, 6, false);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -169,7 +169,7 @@ namespace GalsaFen.LibRawWrapper.Native
             // Returns null, not an empty array, when there is no XMP data.
             if (this.HasXmpData == false) { return null; }
             var iparams = this.m_iparams;
-            var result = Module1.CopyToArray((Byte*)iparams->xmpdata, iparams->xmplen, false);
+            var result = NativeMethods.CopyToArray((Byte*)iparams->xmpdata, iparams->xmplen, false);
             GC.KeepAlive(this);
             return result;
         }

@@ -43,7 +43,7 @@ namespace GalsaFen.LibRawWrapper.Native
             get
             {
                 // Every lens string field is read with the same length argument of 128.
-                var result = Module1.CharToString(this.m_lensinfo->LensMake, 128);
+                var result = NativeMethods.CharToString(this.m_lensinfo->LensMake, 128);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -53,7 +53,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var result = Module1.CharToString(this.m_lensinfo->Lens, 128);
+                var result = NativeMethods.CharToString(this.m_lensinfo->Lens, 128);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -63,7 +63,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var result = Module1.CharToString(this.m_lensinfo->LensSerial, 128);
+                var result = NativeMethods.CharToString(this.m_lensinfo->LensSerial, 128);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -73,7 +73,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var result = Module1.CharToString(this.m_lensinfo->InternalLensSerial, 128);
+                var result = NativeMethods.CharToString(this.m_lensinfo->InternalLensSerial, 128);
                 GC.KeepAlive(this);
                 return result;
             }

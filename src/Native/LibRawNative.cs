@@ -174,7 +174,7 @@ namespace GalsaFen.LibRawWrapper.Native
             get
             {
                 var p = m_params;
-                var res = Module1.CopyToArray(p->gamm, 48, false);
+                var res = NativeMethods.CopyToArray(p->gamm, 48, false);
                 GC.KeepAlive(this);
                 return res;
             }
@@ -1011,7 +1011,7 @@ namespace GalsaFen.LibRawWrapper.Native
             // Read-only here, with no setter exposed for the composition order.
             get
             {
-                var res = Module1.CharToString(m_params->p4shot_order, 5);
+                var res = NativeMethods.CharToString(m_params->p4shot_order, 5);
                 GC.KeepAlive(this);
                 return res;
             }
@@ -1119,7 +1119,7 @@ namespace GalsaFen.LibRawWrapper.Native
             get
             {
                 // 64 is the length passed for the fixed-size native serial buffers.
-                var res = Module1.CharToString(m_info->BodySerial, 64);
+                var res = NativeMethods.CharToString(m_info->BodySerial, 64);
                 GC.KeepAlive(this);
                 return res;
             }
@@ -1132,7 +1132,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var res = Module1.CharToString(m_info->InternalBodySerial, 64);
+                var res = NativeMethods.CharToString(m_info->InternalBodySerial, 64);
                 GC.KeepAlive(this);
                 return res;
             }

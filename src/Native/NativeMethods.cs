@@ -133,10 +133,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             Marshal.FreeHGlobal((IntPtr)memory);
         }
-    }
 
-    internal static unsafe class Module1
-    {
         /// <summary>
         /// Copies length bytes of native memory into a new array of T. The last argument is kept
         /// for the callers' form and does not change the copy.

@@ -63,7 +63,7 @@ namespace GalsaFen.LibRawWrapper.Native
         public Byte[] GetGpsData()
         {
             // Always copies the full 128 bytes, whether or not GPS data is present.
-            var result = Module1.CopyToArray((Byte*)this.m_imgother->gpsdata, GpsDataBufferLength, false);
+            var result = NativeMethods.CopyToArray((Byte*)this.m_imgother->gpsdata, GpsDataBufferLength, false);
             GC.KeepAlive(this);
             return result;
         }
@@ -100,7 +100,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var result = Module1.CharToString(this.m_imgother->desc, 512);
+                var result = NativeMethods.CharToString(this.m_imgother->desc, 512);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -110,7 +110,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var result = Module1.CharToString(this.m_imgother->artist, 64);
+                var result = NativeMethods.CharToString(this.m_imgother->artist, 64);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -121,7 +121,7 @@ namespace GalsaFen.LibRawWrapper.Native
             get
             {
                 // Single index 0xC3 is byte offset 780 from the struct start.
-                var result = Module1.CopyToArray(&((Single*)this.m_imgother)[0xC3], 16, false);
+                var result = NativeMethods.CopyToArray(&((Single*)this.m_imgother)[0xC3], 16, false);
                 GC.KeepAlive(this);
                 return result;
             }

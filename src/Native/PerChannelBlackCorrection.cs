@@ -30,7 +30,7 @@ namespace GalsaFen.LibRawWrapper.Native
             this.m_blockWidth = (Int32)cblack[5];
             // The height and width must be read before this copy, because they set the block's
             // dimensions.
-            this.m_block = Module1.CopyToTwoDimensionalArray((Int32*)&cblack[6], this.m_blockHeight, this.m_blockWidth, false);
+            this.m_block = NativeMethods.CopyToTwoDimensionalArray((Int32*)&cblack[6], this.m_blockHeight, this.m_blockWidth, false);
         }
 
         #region Properties

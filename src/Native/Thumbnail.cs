@@ -46,7 +46,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             var thumbnail = this.m_thumbnail;
             // tlength is cast to Int32, and the copy takes exactly that many bytes from thumb.
-            var result = Module1.CopyToArray((Byte*)thumbnail->thumb, (Int32)thumbnail->tlength, false);
+            var result = NativeMethods.CopyToArray((Byte*)thumbnail->thumb, (Int32)thumbnail->tlength, false);
             GC.KeepAlive(this);
             return result;
         }
