@@ -1,7 +1,6 @@
 namespace GalsaFen.LibRawWrapper
 {
     using System;
-    using System.Runtime.InteropServices;
     using System.Windows.Media.Imaging;
 
     /// <summary>
@@ -84,7 +83,6 @@ namespace GalsaFen.LibRawWrapper
         }
         public override bool SupportsAnimation
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return false;
@@ -92,7 +90,6 @@ namespace GalsaFen.LibRawWrapper
         }
         public override bool SupportsLossless
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return true;
@@ -103,7 +100,6 @@ namespace GalsaFen.LibRawWrapper
         /// </summary>
         public override bool SupportsMultipleFrames
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return true;

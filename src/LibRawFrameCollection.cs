@@ -3,7 +3,6 @@ namespace GalsaFen.LibRawWrapper
     using System;
     using System.Collections;
     using System.Collections.Generic;
-    using System.Runtime.InteropServices;
     using System.Windows.Media.Imaging;
     using GalsaFen.LibRawWrapper.Native;
 
@@ -107,7 +106,6 @@ namespace GalsaFen.LibRawWrapper
                 this._index = -1;
             }
 
-            [return: MarshalAs(UnmanagedType.U1)]
             public bool MoveNext()
             {
                 // Once past the end, the index stops growing, so repeated calls keep returning

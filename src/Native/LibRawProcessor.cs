@@ -47,7 +47,6 @@ namespace GalsaFen.LibRawWrapper.Native
         }
         public unsafe bool IsFloatingPoint 
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 bool result = LibRawNative.IsFloatingPoint(this.m_libraw) != 0;
@@ -57,7 +56,6 @@ namespace GalsaFen.LibRawWrapper.Native
         }
         public unsafe bool HasFloatingPointData
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 bool result = LibRawNative.HasFloatingPointData(this.m_libraw) != 0;
@@ -72,7 +70,6 @@ namespace GalsaFen.LibRawWrapper.Native
         }
         public unsafe bool IsSraw
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 bool result = LibRawNative.IsSraw(this.m_libraw) != 0;
@@ -82,7 +79,6 @@ namespace GalsaFen.LibRawWrapper.Native
         }
         public unsafe bool IsNikonSraw 
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 bool result = LibRawNative.IsNikonSraw(this.m_libraw) != 0;
@@ -133,7 +129,7 @@ namespace GalsaFen.LibRawWrapper.Native
         /// Only the explicit Dispose path touches the progress handle. The finalizer path releases
         /// native resources alone.
         /// </summary>
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             if (disposing)
             {
@@ -428,7 +424,6 @@ namespace GalsaFen.LibRawWrapper.Native
         /// Returns true when any handler set Cancel. Subscribers run synchronously inside the
         /// native callback.
         /// </summary>
-        [return: MarshalAs(UnmanagedType.U1)]
         protected bool OnProgress(Progress progress, int iteration, int expected)
         {
             LibRawProgressEventArgs args = new LibRawProgressEventArgs(progress, iteration, expected);
@@ -441,7 +436,6 @@ namespace GalsaFen.LibRawWrapper.Native
             GC.KeepAlive(this);
             return cancel;
         }
-        [return: MarshalAs(UnmanagedType.U1)]
         protected static unsafe bool ThrowOnError(int error)
         {
             if (error == 0)
