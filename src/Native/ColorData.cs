@@ -19,7 +19,7 @@ namespace GalsaFen.LibRawWrapper.Native
         public UInt16[] GetCurve()
         {
             // Copies from the very start of the struct. CurveBuffer points to the same address.
-            var result = NativeMethods.CopyToArray((UInt16*)this.m_colordata, 131072, false);
+            var result = NativeMethods.CopyToArray((UInt16*)this.m_colordata, this.CurveBufferLength, false);
             GC.KeepAlive(this);
             return result;
         }

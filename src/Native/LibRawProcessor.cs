@@ -281,12 +281,12 @@ namespace GalsaFen.LibRawWrapper.Native
 
             get
             {
-                // Entries are 32 bytes apart starting at offset 193248, so item 2 sits at 193312.
+                // Entries lie back to back from offset 193248, so item 2 sits at 193312.
                 int count = *(int*)((nint)this.m_libraw + 193240);
                 ThumbnailItem[] items = new ThumbnailItem[count];
                 for (int i = 0; i < count; i++)
                 {
-                    items[i] = new ThumbnailItem((libraw_thumbnail_item_t*)((nint)this.m_libraw + 193248 + i * 32));
+                    items[i] = new ThumbnailItem((libraw_thumbnail_item_t*)((nint)this.m_libraw + 193248) + i);
                 }
                 return items;
             }
@@ -325,40 +325,40 @@ namespace GalsaFen.LibRawWrapper.Native
         }
         public unsafe BitmapSource GetThumbnailBitmap()
         {
-            // The low 28 bits (mask 0x0FFFFFFF) must be at least 1, or this throws. If bit 28 is
-            // clear, UnpackThumbnail runs first.
-            uint progress = (uint)*(int*)((nint)this.m_libraw + 5376);
-            if ((progress & 268435455u) < 1u)
+            // The low 28 bits (mask 0x0FFFFFFF) must be at least 1, or this throws. If
+            // ThumbnailLoad is clear, UnpackThumbnail runs first.
+            uint progress = (uint)this.Progress;
+            if ((progress & 0x0FFFFFFFu) < 1u)
             {
                 throw new InvalidOperationException();
             }
-            if ((progress & 268435456u) == 0u)
+            if ((progress & (uint)Progress.ThumbnailLoad) == 0u)
             {
                 this.UnpackThumbnail();
             }
             LibRaw* libraw = this.m_libraw;
             PixelFormat format;
             int bytesPerPixel;
-            // 0 returns null and 1 decodes the buffer as JPEG at once, so the frame keeps no hold
-            // on the engine's buffer. 2 and 3 are raw RGB pixels with 8 or 16 bits per channel.
-            // Anything else throws.
-            switch (*(int*)((nint)libraw + 193216))
+            // Unknown returns null and Jpeg decodes the buffer at once, so the frame keeps no hold
+            // on the engine's buffer. Bitmap and Bitmap16 are raw RGB pixels with 8 or 16 bits per
+            // channel. Anything else throws.
+            switch ((ThumbnailFormat)libraw->thumbnail.tformat)
             {
-                case 0:
+                case ThumbnailFormat.Unknown:
                     return null;
-                case 1:
+                case ThumbnailFormat.Jpeg:
                 {
-                    BitmapFrame frame = new JpegBitmapDecoder(new UnmanagedMemoryStream(*(byte**)((nint)libraw + 193232), *(int*)((nint)libraw + 193224)), BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames[0];
+                    BitmapFrame frame = new JpegBitmapDecoder(new UnmanagedMemoryStream((byte*)libraw->thumbnail.thumb, libraw->thumbnail.tlength), BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames[0];
                     GC.KeepAlive(this);
                     return frame;
                 }
-                case 2:
+                case ThumbnailFormat.Bitmap:
                 {
                     format = PixelFormats.Rgb24;
                     bytesPerPixel = 3;
                     break;
                 }
-                case 3:
+                case ThumbnailFormat.Bitmap16:
                 {
                     format = PixelFormats.Rgb48;
                     bytesPerPixel = 6;
@@ -369,10 +369,10 @@ namespace GalsaFen.LibRawWrapper.Native
                     throw new NotSupportedException();
                 }
             }
-            ushort width = *(ushort*)((nint)libraw + 193220);
+            ushort width = libraw->thumbnail.twidth;
             // Stride is width times bytes per pixel, with no row padding. A 160-pixel Rgb48 row
             // takes 960 bytes.
-            BitmapSource bitmap = BitmapSource.Create(width, *(ushort*)((nint)libraw + 193222), 96, 96, format, null, *(IntPtr*)((nint)libraw + 193232), *(int*)((nint)libraw + 193224), width * bytesPerPixel);
+            BitmapSource bitmap = BitmapSource.Create(width, libraw->thumbnail.theight, 96, 96, format, null, (IntPtr)libraw->thumbnail.thumb, (int)libraw->thumbnail.tlength, width * bytesPerPixel);
             GC.KeepAlive(this);
             return bitmap;
         }
@@ -415,7 +415,7 @@ namespace GalsaFen.LibRawWrapper.Native
         /// </summary>
         protected unsafe void EnsureAtLeast(uint progress)
         {
-            if ((uint)(*(int*)((nint)this.m_libraw + 5376) & 268435455) < progress)
+            if (((uint)this.Progress & 0x0FFFFFFFu) < progress)
             {
                 throw new InvalidOperationException();
             }
