@@ -82,7 +82,7 @@ namespace GalsaFen.LibRawWrapper.Native
             {
                 // PerChannelLinearMaximum is the only copy in this class that passes true as the
                 // last argument.
-                var result = NativeMethods.CopyToArray((Int32*)this.m_colordata->linear_max, 16, true);
+                var result = NativeMethods.CopyToArray(this.m_colordata->linear_max, 16, true);
                 GC.KeepAlive(this);
                 return result;
             }
@@ -323,7 +323,7 @@ namespace GalsaFen.LibRawWrapper.Native
         public Boolean AsShowWhiteBalanceApplied
         {
             // Any nonzero flag counts as true.
-            get { return this.m_colordata->as_shot_wb_applied == 0 ? false : true; }
+            get { return this.m_colordata->as_shot_wb_applied != 0; }
         }
 
         #endregion

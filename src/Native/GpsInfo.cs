@@ -23,7 +23,7 @@ namespace GalsaFen.LibRawWrapper.Native
             this.m_longitudeRef = (Char)(*(SByte*)((Byte*)parsed_info + 42));
             this.m_altitude = parsed_info->gpsparsed_altitude;
             // Any nonzero byte means below sea level.
-            this.m_isBelowSeaLevel = *(SByte*)((Byte*)parsed_info + 40) == 0 ? false : true;
+            this.m_isBelowSeaLevel = *(SByte*)((Byte*)parsed_info + 40) != 0;
             // Each component is truncated from Single. TimeSpan normalises overflow, so 25 hours
             // becomes 1.01:00:00 instead of throwing.
             this.m_timestamp = new TimeSpan((Int32)parsed_info->gpsparsed_timestamp[0], (Int32)parsed_info->gpsparsed_timestamp[1], (Int32)parsed_info->gpsparsed_timestamp[2]);

@@ -86,7 +86,7 @@ namespace GalsaFen.LibRawWrapper.Native
         public Boolean IsFoveon
         {
             // Any nonzero flag counts as true, not just 1.
-            get { return this.m_iparams->is_foveon == 0 ? false : true; }
+            get { return this.m_iparams->is_foveon != 0; }
         }
 
         public Version DngVersion
@@ -95,7 +95,7 @@ namespace GalsaFen.LibRawWrapper.Native
             {
                 // The four version parts are packed one per byte, most significant first. For
                 // example, 0x01040000 becomes 1.4.0.0.
-                var value = (UInt32)this.m_iparams->dng_version;
+                var value = this.m_iparams->dng_version;
                 // Zero means no DNG version, and the result is null rather than 0.0.0.0.
                 if (value == 0) { return null; }
                 return new Version((Byte)(value >> 24), (Byte)(value >> 16), (Byte)(value >> 8), (Byte)value);
@@ -109,7 +109,7 @@ namespace GalsaFen.LibRawWrapper.Native
 
         public UInt32 Filters
         {
-            get { return (UInt32)this.m_iparams->filters; }
+            get { return this.m_iparams->filters; }
         }
 
         public Byte[,] FujiXTransMapping

@@ -123,7 +123,7 @@ namespace GalsaFen.LibRawWrapper.Native
 
         public UInt32 RawPitch
         {
-            get { return (UInt32)this.m_image_sizes->raw_pitch; }
+            get { return this.m_image_sizes->raw_pitch; }
         }
 
         public Double PixelAspect

@@ -415,7 +415,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var p = (sbyte*)m_params->output_profile;
+                var p = m_params->output_profile;
                 // new string(sbyte*) copies the bytes up to the terminating zero using the system
                 // default code page.
                 return (p != null) ? new string(p) : null;
@@ -442,7 +442,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var p = (sbyte*)m_params->camera_profile;
+                var p = m_params->camera_profile;
                 return (p != null) ? new string(p) : null;
             }
             set
@@ -461,7 +461,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var p = (sbyte*)m_params->bad_pixels;
+                var p = m_params->bad_pixels;
                 return (p != null) ? new string(p) : null;
             }
             set
@@ -479,7 +479,7 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             get
             {
-                var p = (sbyte*)m_params->dark_frame;
+                var p = m_params->dark_frame;
                 return (p != null) ? new string(p) : null;
             }
             set
@@ -531,7 +531,7 @@ namespace GalsaFen.LibRawWrapper.Native
             get
             {
                 var p = m_params;
-                var r = (int)p->user_flip;
+                var r = p->user_flip;
                 // -1 means no forced flip and maps to null. Any other value is cast to Flip
                 // without range checking.
                 var res = (r != NoOverride) ? (Flip?)r : null;
