@@ -67,7 +67,6 @@ namespace GalsaFen.LibRawWrapper
                         this._libraw.OutputParameters.SetGamma(1d, 1d);
                         this._libraw.OutputParameters.NoAutoScale = true;
                     }
-                    GC.KeepAlive(this);
                     return;
             }
             throw new NotSupportedException("Caching is not supported.");
@@ -84,7 +83,6 @@ namespace GalsaFen.LibRawWrapper
                 {
                     this._thumbnail = this._libraw.GetThumbnailBitmap();
                 }
-                GC.KeepAlive(this);
                 return this._thumbnail;
             }
         }

@@ -32,9 +32,7 @@ namespace GalsaFen.LibRawWrapper
             get
             {
                 // A new Guid with the same value is parsed on each call, so compare by value.
-                Guid format = new Guid("{c1fc85cb-d64f-478b-a4ec-69adc9ee1392}");
-                GC.KeepAlive(this);
-                return format;
+                return new Guid("{c1fc85cb-d64f-478b-a4ec-69adc9ee1392}");
             }
         }
         public override string DeviceManufacturer

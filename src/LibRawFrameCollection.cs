@@ -18,7 +18,6 @@ namespace GalsaFen.LibRawWrapper
         {
             this._libraw = libraw;
             this._frames = new BitmapFrame[libraw.ImageParameters.RawCount];
-            GC.KeepAlive(this);
         }
 
         public virtual int Count
@@ -27,9 +26,7 @@ namespace GalsaFen.LibRawWrapper
             {
                 // RawCount is re-read from the processor on every call; the cache array length is
                 // not used.
-                int count = this._libraw.ImageParameters.RawCount;
-                GC.KeepAlive(this);
-                return count;
+                return this._libraw.ImageParameters.RawCount;
             }
         }
 
@@ -56,9 +53,7 @@ namespace GalsaFen.LibRawWrapper
         private BitmapFrame GetFrame(int index)
         {
             this._libraw.RawParameters.ShotSelect = index;
-            BitmapFrame frame = BitmapFrame.Create(this._libraw.GetProcessedBitmap());
-            GC.KeepAlive(this);
-            return frame;
+            return BitmapFrame.Create(this._libraw.GetProcessedBitmap());
         }
 
         IEnumerator IEnumerable.GetEnumerator()

@@ -1280,9 +1280,7 @@ namespace GalsaFen.LibRawWrapper.Native
                 // The managed Progress value is cast straight to the native enum, so the two must
                 // keep identical numeric values. The returned text is copied into a new managed
                 // string.
-                var res = new string(NativeMethods.ProgressToString((LibRaw_progress)_stage));
-                GC.KeepAlive(this);
-                return res;
+                return new string(NativeMethods.ProgressToString((LibRaw_progress)_stage));
             }
         }
     }

@@ -144,7 +144,6 @@ namespace GalsaFen.LibRawWrapper.Native
         {
             this.Dispose(true);
             GC.SuppressFinalize(this);
-            GC.KeepAlive(this);
         }
         ~LibRawProcessor()
         {
@@ -432,9 +431,7 @@ namespace GalsaFen.LibRawWrapper.Native
             {
                 handler.Invoke(this, args);
             }
-            bool cancel = args.Cancel;
-            GC.KeepAlive(this);
-            return cancel;
+            return args.Cancel;
         }
         protected static unsafe bool ThrowOnError(int error)
         {
